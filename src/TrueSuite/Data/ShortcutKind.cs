@@ -17,6 +17,8 @@ namespace TrueSuite.Data
         Application = 0x64,
         // Action Kind
         Action = 0x3e8,
-        Folder = 0x3e9
+        Folder = 0x3e9,
+        // Not yet known: the kind a shortcut has before its stored kind is read
+        Default = 0xFFFFFFFF
     }
 }
