@@ -258,7 +258,7 @@ namespace TrueSuite.Util
                     {
                         if (regvalue.ToLower() == valuename.ToLower())
                         {
-                            keyvalue = (string)key2.GetValue(valuename);
+                            keyvalue = (string)key2.GetValue(regvalue);
                             break;
                         }
                     }
@@ -342,7 +342,7 @@ namespace TrueSuite.Util
                     {
                         if (regvalue.ToLower() == valuename.ToLower())
                         {
-                            keyvalue = (int)key2.GetValue(valuename, RegistryValueKind.DWord);
+                            keyvalue = (int)key2.GetValue(regvalue, RegistryValueKind.DWord);
                             break;
                         }
                     }
