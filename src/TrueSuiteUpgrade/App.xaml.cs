@@ -22,7 +22,7 @@ namespace TrueSuiteUpgrade
             string language = CultureInfo.CurrentUICulture.IsNeutralCulture ? CultureInfo.CurrentUICulture.Name : CultureInfo.CurrentUICulture.Parent.Name;
 
             //gallego, euskera, catalán, no soportados -> español
-            if (language.ToLower() == "gl" || language.ToLower() == "gl-ES" || language.ToLower() == "eu" || language.ToLower() == "eu-ES" || language.ToLower() == "ca" || language.ToLower() == "ca-ES")
+            if (language.ToLower() == "gl" || language.ToLower() == "gl-es" || language.ToLower() == "eu" || language.ToLower() == "eu-es" || language.ToLower() == "ca" || language.ToLower() == "ca-es")
             {
                 language = "es";
             }

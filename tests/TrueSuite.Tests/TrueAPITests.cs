@@ -104,7 +104,7 @@ namespace TrueSuite.Tests
         }
 
         [Fact]
-        public void HiddenIsStoredOnTheShortcut()
+        public void HiddenIsStoredOnTheShortcutAndReloaded()
         {
             ShortcutItem shortcut = AddShortcut("Hidden");
 
@@ -113,6 +113,7 @@ namespace TrueSuite.Tests
             TA_Property prop = null;
             shortcut.TrueAPIShortcut.TA_Shortcut_GetProperty(TA_Shortcut_Property.TA_Shortcut_Prop_Hidden, ref prop);
             Assert.Equal("True", (string)prop);
+            Assert.True(Find(LoadShortcuts(new TrueAPI()), shortcut).Hidden);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace TrueSuite.Data
 
         public bool Preloaded { get; set; }
 
+        public bool Hidden { get; set; }
+
         public string ThumbnailPath { get; set; }
 
         public string ThumbnailFileName { get; set; }

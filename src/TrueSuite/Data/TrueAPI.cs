@@ -261,6 +261,7 @@ namespace TrueSuite.Data
             {
                 isHidden = Boolean.Parse(GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Hidden));
             }
+            item.Hidden = isHidden;
             
             bool EnabledApp = false;
 

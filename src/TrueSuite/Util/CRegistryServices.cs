@@ -87,6 +87,7 @@ namespace TrueSuite.Util
                 }
                 // A missing key gives null here and is skipped. A missing value makes ToString
                 // throw, which ends in the catch with value still empty.
+                using (key2)
                 if (key2 != null)
                 {
                     value = key2.GetValue(valuename).ToString();
@@ -126,9 +127,10 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
                 }
+                using (key2)
                 if (key2 != null)
                 {
-                    key2.CreateSubKey(subkeyname);
+                    key2.CreateSubKey(subkeyname).Close();
                 }
             }
             catch (Exception ex)
@@ -168,6 +170,7 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname);
                         break;
                 }
+                using (key2)
                 if (key2 != null)
                 {
                     subkeynames = key2.GetSubKeyNames();
@@ -208,6 +211,7 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
                 }
+                using (key2)
                 if (key2 != null)
                 {
                     key2.DeleteValue(valuename);
@@ -251,6 +255,7 @@ namespace TrueSuite.Util
                 }
                 // The scan over the names makes the match case-insensitive. For example, a request
                 // for "version" finds a value stored as "Version".
+                using (key2)
                 if (key2 != null && key2.ValueCount > 0)
                 {
                     string[] regvalues = key2.GetValueNames();
@@ -294,6 +299,7 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
                 }
+                using (key2)
                 if (key2 != null)
                 {
                     key2.SetValue(keyvaluename, keyvalue, RegistryValueKind.String);
@@ -335,6 +341,7 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname);
                         break;
                 }
+                using (key2)
                 if (key2 != null && key2.ValueCount > 0)
                 {
                     string[] regvalues = key2.GetValueNames();
@@ -377,6 +384,7 @@ namespace TrueSuite.Util
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
                 }
+                using (key2)
                 if (key2 != null)
                 {
                     key2.SetValue(keyvaluename, keyvalue, RegistryValueKind.DWord);

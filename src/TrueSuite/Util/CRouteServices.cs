@@ -25,6 +25,7 @@ namespace TrueSuite.Util
             string strPathValue = "TBA_HOME";
             string strPathVal = "";
             RegistryKey pathProKey = pathKey.OpenSubKey(strPathKey);
+            using (pathProKey)
             if (pathProKey != null)
             {
                 object objPathVal = pathProKey.GetValue(strPathValue);
