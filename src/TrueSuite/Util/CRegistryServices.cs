@@ -56,7 +56,7 @@ namespace TrueSuite.Util
         }
 
         /// <summary>
-        /// iRootKey is compared against WINPRIVREGKEY10 values, and only the local machine, current
+        /// iRootKey is compared against RegistryRootKeys values, and only the local machine, current
         /// user and classes root hives are handled. Any other number leaves value as the empty
         /// string. The out value stays empty whenever the key or the read is missing, so callers
         /// cannot tell "absent" from "stored empty".
@@ -72,15 +72,15 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CLASSES_ROOT:
+                    case (int)RegistryRootKeys.HKCR:
                         key1 = Registry.ClassesRoot;
                         key2 = key1.OpenSubKey(keyname);
                         break;
@@ -118,11 +118,11 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
@@ -157,15 +157,15 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CLASSES_ROOT:
+                    case (int)RegistryRootKeys.HKCR:
                         key1 = Registry.ClassesRoot;
                         key2 = key1.OpenSubKey(keyname);
                         break;
@@ -202,11 +202,11 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
@@ -240,15 +240,15 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CLASSES_ROOT:
+                    case (int)RegistryRootKeys.HKCR:
                         key1 = Registry.ClassesRoot;
                         key2 = key1.OpenSubKey(keyname);
                         break;
@@ -290,11 +290,11 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
@@ -328,15 +328,15 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CLASSES_ROOT:
+                    case (int)RegistryRootKeys.HKCR:
                         key1 = Registry.ClassesRoot;
                         key2 = key1.OpenSubKey(keyname);
                         break;
@@ -375,11 +375,11 @@ namespace TrueSuite.Util
                 RegistryKey key2 = null;
                 switch (iRootKey)
                 {
-                    case (int)WINPRIVREGKEY10.HKEY_LOCAL_MACHINE:
+                    case (int)RegistryRootKeys.HKLM:
                         key1 = Registry.LocalMachine;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
-                    case (int)WINPRIVREGKEY10.HKEY_CURRENT_USER:
+                    case (int)RegistryRootKeys.HKCU:
                         key1 = Registry.CurrentUser;
                         key2 = key1.OpenSubKey(keyname, true);
                         break;
