@@ -62,10 +62,10 @@ namespace TrueSuite.Data
             try
             {
                 m_objLogger.Trace("------------Enter AddWebShortcuts()------------");
-                string m_strTSUserDataPath = "", strShortcutsFilepath = "";
-                if (_cRouteServices.GetShortcutDirPath(out m_strTSUserDataPath))
+                string strTSUserDataPath = "", strShortcutsFilepath = "";
+                if (_cRouteServices.GetShortcutDirPath(out strTSUserDataPath))
                 {
-                    strShortcutsFilepath = m_strTSUserDataPath + @"\Shortcuts.xml";
+                    strShortcutsFilepath = strTSUserDataPath + @"\Shortcuts.xml";
                     if (File.Exists(strShortcutsFilepath))
                     {
                         FileInfo fileInfo = new FileInfo(strShortcutsFilepath);
@@ -91,7 +91,7 @@ namespace TrueSuite.Data
                                 // ThumbnailPath is set to the user data folder itself, not to a
                                 // file within it.
                                 itemi.Preloaded = true;
-                                itemi.ThumbnailPath = m_strTSUserDataPath;
+                                itemi.ThumbnailPath = strTSUserDataPath;
                                 _trueAPI.ReconcileShortcut(item);
                             }
                         }

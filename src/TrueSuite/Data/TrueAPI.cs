@@ -65,7 +65,7 @@ namespace TrueSuite.Data
                     // The macros must be cached before any shortcut is added, because AddShortcut
                     // reads the cache through MacroFinger.
                     LoadMacros();
-                    LoadExistingLanguageNeurtalShortcuts();
+                    LoadExistingLanguageNeutralShortcuts();
 
                     // The value assigned by the cast replaces the newly constructed property.
                     // prop3 carries 0 for the two auto-start settings.
@@ -135,13 +135,13 @@ namespace TrueSuite.Data
             TA_Error rc = _Identity.TA_Id_GetMacro(TA_Finger.TA_Finger_Any, TA_Choice_Kind.TA_First, ref macro);
             while (Success(rc, "LoadMacros/TA_Id_GetMacro()"))
             {
-                TA_Property prop1 = null;
-                TA_Property prop2 = null;
-                if (Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Finger, ref prop1), "TA_Macro_Prop_Finger/TA_Macro_GetProperty()")
-                        && Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Action, ref prop2), "TA_Macro_Prop_Action/TA_Macro_GetProperty()"))
+                TA_Property fingerProp = null;
+                TA_Property actionProp = null;
+                if (Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Finger, ref fingerProp), "TA_Macro_Prop_Finger/TA_Macro_GetProperty()")
+                        && Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Action, ref actionProp), "TA_Macro_Prop_Action/TA_Macro_GetProperty()"))
                 {
-                    string action = prop2;
-                    uint fp = prop1;
+                    string action = actionProp;
+                    uint fp = fingerProp;
                     // The raw uint finger property is cast straight to FingerType, so the two are
                     // assumed to share bit values.
                     FingerType finger = (FingerType)fp;
@@ -263,7 +263,7 @@ namespace TrueSuite.Data
             }
             item.Hidden = isHidden;
             
-            bool EnabledApp = false;
+            bool isPreloaded = false;
 
             item.UniqueID = GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_UniqueID);
             // A shortcut without a UniqueID is given a new Guid, and that Guid is written back to
@@ -275,13 +275,13 @@ namespace TrueSuite.Data
                 SetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_UniqueID, item.UniqueID.ToString());
             }
 
-            // As with Hidden, an unparsable Preloaded value leaves EnabledApp false.
-            if (Boolean.TryParse(GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Preloaded), out EnabledApp))
+            // As with Hidden, an unparsable Preloaded value leaves isPreloaded false.
+            if (Boolean.TryParse(GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Preloaded), out isPreloaded))
             {
-                EnabledApp = Boolean.Parse(GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Preloaded));
+                isPreloaded = Boolean.Parse(GetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Preloaded));
             }
 
-            item.Preloaded = EnabledApp;
+            item.Preloaded = isPreloaded;
 
 			// Find cards...
             List<TA_Card> cards = GetCardsForDomain(item.LoginUri);
@@ -461,7 +461,7 @@ namespace TrueSuite.Data
         /// </summary>
         List<TA_Card> GetCardsForDomain(Uri location)
         {
-            List<TA_Card> domains = new List<TA_Card>();
+            List<TA_Card> cards = new List<TA_Card>();
             TA_Card card = null;
             // Lookup uses DnsSafeHost, while CreateCard stores uri.Host. For IPv6 hosts these
             // strings differ, so a card created for such a host may not be found here.
@@ -470,11 +470,11 @@ namespace TrueSuite.Data
                 domain, ref card);
             while (Success(rc, "GetCardsForDomain/TA_Id_GetCard()"))
             {
-                domains.Add(card);
+                cards.Add(card);
                 rc = _Identity.TA_Id_GetCard(TA_Choice_Kind.TA_Next, TA_Card_Kind.TA_Card_Last,
                     domain, ref card);
             }
-            return domains;
+            return cards;
         }
         public bool IsDefaultCard(int cardID)
         {
@@ -608,7 +608,7 @@ namespace TrueSuite.Data
             }
         }
 
-        void LoadExistingLanguageNeurtalShortcuts()
+        void LoadExistingLanguageNeutralShortcuts()
         {
             TA_Shortcut shortcut = null;
 
@@ -923,14 +923,14 @@ namespace TrueSuite.Data
             TA_Error rc = _Identity.TA_Id_GetMacro(TA_Finger.TA_Finger_Any, TA_Choice_Kind.TA_First, ref macro);
             while (Success(rc, "DeleteMacro/TA_Id_GetMacro()"))
             {
-                TA_Property prop1 = null;
-                TA_Property prop2 = null;
-                if (Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Finger, ref prop1), "TA_Macro_Prop_Finger/TA_Macro_GetProperty()")
-                        && Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Action, ref prop2), "TA_Macro_Prop_Action/TA_Macro_GetProperty()"))
+                TA_Property fingerProp = null;
+                TA_Property actionProp = null;
+                if (Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Finger, ref fingerProp), "TA_Macro_Prop_Finger/TA_Macro_GetProperty()")
+                        && Success(macro.TA_Macro_GetProperty(TA_Macro_Property.TA_Macro_Prop_Action, ref actionProp), "TA_Macro_Prop_Action/TA_Macro_GetProperty()"))
                 {
-                    uint fp = prop1;
+                    uint fp = fingerProp;
                     FingerType finger = (FingerType)fp;
-                    string url = prop2;
+                    string url = actionProp;
                     string currentUrl = action.ToString();
                     if (finger == fingerType && currentUrl == url)
                     {
