@@ -352,12 +352,12 @@ namespace TrueSuiteUpgrade
                         if (bValue)
                         {
                             RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU),
-                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", (int)8);
+                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", 8);
                         }
                         else
                         {
                             RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU),
-                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", (int)0);
+                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", 0);
                         }
                     }
                     else
@@ -366,12 +366,12 @@ namespace TrueSuiteUpgrade
                         if (bValue)
                         {
                             RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU),
-                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", (int)8);
+                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", 8);
                         }
                         else
                         {
                             RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU),
-                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", (int)0);
+                                @"Software\RenviNia\TrueSuite", "TrueSuiteUpgradeInfo", 0);
                         }
                     }
                 }

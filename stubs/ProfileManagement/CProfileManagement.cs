@@ -32,7 +32,7 @@ namespace ProfileManagement
             CRegistryServices RegSrvc = new CRegistryServices();
             RegSrvc.CreatRegistrySubKey(Convert.ToInt32(RegistryRootKeys.HKCU), "Software", "RenviNia");
             RegSrvc.CreatRegistrySubKey(Convert.ToInt32(RegistryRootKeys.HKCU), "Software\\RenviNia", "TrueSuite");
-            RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU), @"Software\RenviNia\TrueSuite", "ProfileUpgraded", (int)1);
+            RegSrvc.SetValue(Convert.ToInt32(RegistryRootKeys.HKCU), @"Software\RenviNia\TrueSuite", "ProfileUpgraded", 1);
             objLogger.Trace("CProfileManagement::UpgradeUserProfile()", "ProfileUpgraded = 1");
         }
     }

@@ -86,12 +86,11 @@ namespace TrueSuite.Data
 
                             foreach (ShortcutItem item in shortcuts)
                             {
-                                ShortcutItem itemi = item;
                                 // Everything read from the file is marked as preloaded, and
                                 // ThumbnailPath is set to the user data folder itself, not to a
                                 // file within it.
-                                itemi.Preloaded = true;
-                                itemi.ThumbnailPath = strTSUserDataPath;
+                                item.Preloaded = true;
+                                item.ThumbnailPath = strTSUserDataPath;
                                 _trueAPI.ReconcileShortcut(item);
                             }
                         }

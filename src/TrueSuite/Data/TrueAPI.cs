@@ -67,20 +67,17 @@ namespace TrueSuite.Data
                     LoadMacros();
                     LoadExistingLanguageNeutralShortcuts();
 
-                    // The value assigned by the cast replaces the newly constructed property.
-                    // prop3 carries 0 for the two auto-start settings.
-                    TA_Property prop3 = new TA_Property();
-                    prop3 = (TA_Property)0u;
+                    // propOff carries 0 for the two auto-start settings.
+                    TA_Property propOff = (TA_Property)0u;
 
-                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_AutoInstInhibited, prop3);
-                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_AutoLaunchOnLogon, prop3);
+                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_AutoInstInhibited, propOff);
+                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_AutoLaunchOnLogon, propOff);
 
-                    // prop4 carries 1 to turn the bubble-as-PIN setting on. The results of these
+                    // propOn carries 1 to turn the bubble-as-PIN setting on. The results of these
                     // three calls are not checked.
-                    TA_Property prop4 = new TA_Property();
-                    prop4 = (TA_Property)1u;
+                    TA_Property propOn = (TA_Property)1u;
 
-                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_EnableBubbleAsPIN, prop4);
+                    _Context.TA_SetProperty(TA_API_Context_Property.TA_Prop_EnableBubbleAsPIN, propOn);
                 }
             }
 
@@ -272,7 +269,7 @@ namespace TrueSuite.Data
             {
                 item.UniqueID = Guid.NewGuid().ToString();
 
-                SetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_UniqueID, item.UniqueID.ToString());
+                SetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_UniqueID, item.UniqueID);
             }
 
             // As with Hidden, an unparsable Preloaded value leaves isPreloaded false.
@@ -774,7 +771,7 @@ namespace TrueSuite.Data
                 if (!string.IsNullOrEmpty(item.ThumbnailPath) &&
                     !string.IsNullOrEmpty(item.ThumbnailFileName))
                 {
-                    SetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Thumb, Path.Combine(item.ThumbnailPath,item.ThumbnailFileName).ToString());
+                    SetShortcutProperty(shortcut, TA_Shortcut_Property.TA_Shortcut_Prop_Thumb, Path.Combine(item.ThumbnailPath,item.ThumbnailFileName));
                 }
 
                 #region CME-1463  Log tool needs to be supported for AWP
@@ -874,12 +871,9 @@ namespace TrueSuite.Data
 
                 if (item.DefaultCardRefNum > -1)
                 {
-                    TA_Property refNumProp = new TA_Property();
-
-                    long card = (long)item.DefaultCardRefNum;
                     // The card number is passed as a long through the property's explicit
                     // conversion.
-                    refNumProp = (TA_Property)card;
+                    TA_Property refNumProp = (TA_Property)(long)item.DefaultCardRefNum;
                     Success(macro.TA_Macro_SetProperty(TA_Macro_Property.TA_Macro_Prop_CardRefNum,refNumProp), "CreateMacro/TA_Macro_SetProperty()/TA_Macro_Prop_CardRefNum");
                 }
                 _macros.Add(new KeyValuePair<string, FingerType>(item.UriString, fingerType));
@@ -895,9 +889,7 @@ namespace TrueSuite.Data
         {
             TA_Macro macro = null;
             TA_Error rc = _Identity.TA_Id_GetMacro(TA_Finger.TA_Finger_Any, TA_Choice_Kind.TA_First, ref macro);
-            TA_Property refNumProp = new TA_Property();
-            long card = (long)cardID;
-            refNumProp = (TA_Property)card;
+            TA_Property refNumProp = (TA_Property)(long)cardID;
             while (Success(rc, "DeleteMacro/TA_Id_GetMacro()"))
             {
                 TA_Property prop = null;

@@ -23,7 +23,6 @@ namespace TrueSuite.Util
             RegistryKey pathKey = Registry.LocalMachine;
             string strPathKey = "SOFTWARE\\Renvinia\\TrueSuite";
             string strPathValue = "TBA_HOME";
-            string strPathVal = "";
             RegistryKey pathProKey = pathKey.OpenSubKey(strPathKey);
             using (pathProKey)
             if (pathProKey != null)
@@ -31,9 +30,7 @@ namespace TrueSuite.Util
                 object objPathVal = pathProKey.GetValue(strPathValue);
                 if (objPathVal != null)
                 {
-                    strPathVal = objPathVal.ToString();
-
-                    strPath = strPathVal;
+                    strPath = objPathVal.ToString();
                     bStatus = true;
                 }
             }
